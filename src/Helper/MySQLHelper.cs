@@ -61,7 +61,7 @@ namespace WLSBoostrapper.Helper
             p.StartInfo.CreateNoWindow = true;
             p.StartInfo.UseShellExecute = false;
             p.Start();
-            p.StandardInput.WriteLine(string.Format("{0}BeldelixServer/MySQL/bin/mysql.exe --user=root --password=DB_PASSWORD --default-character-set=utf8 winlocal_compare < \"{1}\"", Path.GetPathRoot(Environment.SystemDirectory), (filePath ?? string.Empty).Replace("\"", "")));
+            p.StandardInput.WriteLine(string.Format("{0}BeldelixServer/MySQL/bin/mysql.exe --user=root --password=DB_PASSWORD --default-character-set=utf8 winlocal_compare < \"{1}\"", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), (filePath ?? string.Empty).Replace("\"", "")));
             p.StandardInput.Flush();
             p.StandardInput.Close();
             p.Close();
@@ -178,7 +178,7 @@ namespace WLSBoostrapper.Helper
 
             using (StreamWriter sw = process.StandardInput)
             {
-                sw.WriteLine(string.Format("cd {0}BeldelixServer//MySQL//bin", Path.GetPathRoot(Environment.SystemDirectory))); //In order for the source code of the mysql tool to run, you need to open its own directory in the command line first.
+                sw.WriteLine(string.Format("cd {0}BeldelixServer//MySQL//bin", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)))); //In order for the source code of the mysql tool to run, you need to open its own directory in the command line first.
                 sw.WriteLine(changesSQL); //Sent mysqldiff sql with table annotations
             }
             string data = process.StandardOutput.ReadToEnd(); // Read everything written to conmand line
@@ -327,7 +327,7 @@ namespace WLSBoostrapper.Helper
 
         public void MySQLLOGWriter(string exMessage, string exQuery)
         {
-            var basePathStr = string.Format("{0}{1}", Path.GetPathRoot(Environment.SystemDirectory), "BeldelixServer");
+            var basePathStr = string.Format("{0}{1}", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), "BeldelixServer");
             FileStream wFStream = new FileStream((basePathStr + "\\" + String.Format("{0}_mysqlCompare.log", DateTime.Now.ToString("yyyy-dd-M"))), FileMode.Append);
             StreamWriter sWriter = new StreamWriter(wFStream);
             sWriter.Write(string.Format("{0}{1}{2}{3}{4}", exMessage, Environment.NewLine, exQuery, Environment.NewLine, DateTime.Now.ToShortTimeString()));

@@ -167,7 +167,7 @@ namespace WLSBoostrapper.Service
                     using (ZipFile zp = Ionic.Zip.ZipFile.Read(string.Format(FILEPATH)))
                     {
 
-                        var destPath = string.Format("{0}{1}", System.IO.Path.GetPathRoot(Environment.SystemDirectory), FILENAME);
+                        var destPath = string.Format("{0}{1}", System.IO.Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), FILENAME);
                         if (!System.IO.Directory.Exists(destPath)) System.IO.Directory.CreateDirectory(destPath);
                         var count = 0;
                         processBar.Value = 0;

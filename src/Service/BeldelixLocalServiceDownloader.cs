@@ -63,9 +63,9 @@ namespace WLSBoostrapper.Service
             string shortcutAddress = string.Format("{0}{1}", desktopPath, "\\Beldelix Lokal Servis.lnk");
             IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutAddress);
             shortcut.Description = "Beldelix için çeşitli servisler içerir.";
-            shortcut.WorkingDirectory = string.Format("{0}{1}", Path.GetPathRoot(Environment.SystemDirectory), "BeldelixLocalService");
-            shortcut.RelativePath = string.Format("{0}{1}/{2}", Path.GetPathRoot(Environment.SystemDirectory), "BeldelixLocalService", "Beldelix Lokal Servis.exe");
-            shortcut.TargetPath = string.Format("{0}{1}/{2}", Path.GetPathRoot(Environment.SystemDirectory), "BeldelixLocalService", "Beldelix Lokal Servis.exe");
+            shortcut.WorkingDirectory = string.Format("{0}{1}", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), "BeldelixLocalService");
+            shortcut.RelativePath = string.Format("{0}{1}/{2}", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), "BeldelixLocalService", "Beldelix Lokal Servis.exe");
+            shortcut.TargetPath = string.Format("{0}{1}/{2}", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), "BeldelixLocalService", "Beldelix Lokal Servis.exe");
             shortcut.Save();
 
             //I did not make another class for these process because of its small and uncomplicated structure
@@ -73,14 +73,14 @@ namespace WLSBoostrapper.Service
             string shortcutAddress2 = string.Format("{0}{1}", desktopPath, "\\AnyDesk.lnk");
             IWshShortcut shortcut2 = (IWshShortcut)shell2.CreateShortcut(shortcutAddress2);
             shortcut2.Description = "Uzak masaüstü programı.";
-            shortcut2.TargetPath = string.Format("{0}{1}/{2}", Path.GetPathRoot(Environment.SystemDirectory), "BeldelixLocalService", "AnyDesk.exe");
+            shortcut2.TargetPath = string.Format("{0}{1}/{2}", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), "BeldelixLocalService", "AnyDesk.exe");
             shortcut2.Save();
 
             WshShell shell3 = new WshShell();
             string shortcutAddress3 = string.Format("{0}{1}", desktopPath, "\\Ammy Destek.lnk");
             IWshShortcut shortcut3 = (IWshShortcut)shell3.CreateShortcut(shortcutAddress3);
             shortcut3.Description = "Uzak masaüstü programı.";
-            shortcut3.TargetPath = string.Format("{0}{1}/{2}", Path.GetPathRoot(Environment.SystemDirectory), "BeldelixLocalService", "AA_v3.exe");
+            shortcut3.TargetPath = string.Format("{0}{1}/{2}", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), "BeldelixLocalService", "AA_v3.exe");
             shortcut3.Save();
 
             processLabel.Text = "Beldelix Lokal Servis kurulumu tamamlandı.\nMasaüstü üzerindeki kısayol linkinden programı çalıştırabilirsiniz.";

@@ -41,8 +41,8 @@ namespace WLSBoostrapper.Service
         private void BeldelixLocalServiceDownloader_DownloadAndExtractEvent()
         {
 
-            var httpPath = string.Format("{0}{1}\\{2}", Path.GetPathRoot(Environment.SystemDirectory), "BeldelixServer", "Apache24\\bin\\httpd.exe");
-            var mysqlPath = string.Format("{0}{1}\\{2}", Path.GetPathRoot(Environment.SystemDirectory), "BeldelixServer", "MySQL\\bin\\mysqld.exe");
+            var httpPath = string.Format("{0}{1}\\{2}", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), "BeldelixServer", "Apache24\\bin\\httpd.exe");
+            var mysqlPath = string.Format("{0}{1}\\{2}", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), "BeldelixServer", "MySQL\\bin\\mysqld.exe");
             bool isVCRedist2015NotExist = !CPPRedistControl("Microsoft Visual C++ 2015 Redistributable (x86) - 14.0.24212");
             Process VCPlus2015 = new Process();
             if (isVCRedist2015NotExist)

@@ -46,9 +46,9 @@ namespace WLSBoostrapper.Service
             {
                 processLabel.Text = "Veritabanı indiriliyor...";
 
-                string sqlMothersFile = string.Format("{0}MySQL//kbeldelix_200300.sql", Path.GetPathRoot(System.Environment.SystemDirectory));
+                string sqlMothersFile = string.Format("{0}MySQL//kbeldelix_200300.sql", Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile)));
                 if (File.Exists(sqlMothersFile)) File.Delete(sqlMothersFile);
-                string sqlTemp = string.Format("{0}MySQL//update.sql", Path.GetPathRoot(System.Environment.SystemDirectory));
+                string sqlTemp = string.Format("{0}MySQL//update.sql", Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile)));
                 if (File.Exists(sqlTemp)) File.Delete(sqlTemp);
 
                 string sqlZip = string.Format("{0}\\{1}", Application.StartupPath,"200300.zip");
@@ -64,7 +64,7 @@ namespace WLSBoostrapper.Service
                 MySQLHelper mySqlH = new MySQLHelper(ref processLabel);
                 if (File.Exists(sqlMothersFile))
                 {
-                    bool sonuc = mySqlH.ImportSQLFile(string.Format("{0}MySQL//kbeldelix_200300.sql", Path.GetPathRoot(System.Environment.SystemDirectory)), processBar);
+                    bool sonuc = mySqlH.ImportSQLFile(string.Format("{0}MySQL//kbeldelix_200300.sql", Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile))), processBar);
                 }
 
                 VersionHelper dbVersionHelperMother = new VersionHelper(VersionHelper.VersionType.DatabaseVersion);

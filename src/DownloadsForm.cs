@@ -1,0 +1,64 @@
+using System;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+using WLSBoostrapper.Interface;
+using WLSBoostrapper.Service;
+
+namespace WLSBoostrapper
+{
+    /// <summary>
+    /// Shows the progress of the chosen downloader
+    /// </summary>
+    public class DownloadsForm : Form
+    {
+        /// <summary>
+        /// The open downloads form, where the downloaders find their progress bars and labels
+        /// </summary>
+        public static DownloadsForm dForm;
+        private readonly string downloadType;
+
+        public DownloadsForm(string downloadType)
+        {
+            dForm = this;
+            this.downloadType = downloadType;
+            InitializeComponent();
+        }
+
+        private void InitializeComponent()
+        {
+            this.Text = "Beldelix Kurulum";
+            this.ClientSize = new Size(640, 400);
+            this.FormBorderStyle = FormBorderStyle.FixedSingle;
+            this.MaximizeBox = false;
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.Controls.Add(new Label { Text = "Kurulum işlemleri yapılıyor. Lütfen bekleyiniz.", Location = new Point(44, 40), AutoSize = true, Font = new Font("Microsoft Sans Serif", 11F) });
+            //progress rows of the downloaders, placed and shown by BaseDownloader
+            foreach (string name in new[] { "BeldelixServer", "BeldelixLocalService", "MySQL", "Update" })
+            {
+                this.Controls.Add(new ProgressBar { Name = "progProcess" + name, Size = new Size(550, 23), Visible = false });
+                this.Controls.Add(new Label { Name = "progLabel" + name, Size = new Size(550, 35), Visible = false });
+            }
+            this.Shown += DownloadsForm_Shown;
+        }
+
+        /// <summary>
+        /// Runs the chosen downloader on a background thread
+        /// </summary>
+        private void DownloadsForm_Shown(object sender, EventArgs e)
+        {
+            //the rows get their handles on this thread, so that the downloaders can show and update them from theirs
+            foreach (Control control in this.Controls)
+            {
+                IntPtr handle = control.Handle;
+            }
+            Thread downloadThread = new Thread(() =>
+            {
+                IDownloader downloader = (IDownloader)Activator.CreateInstance(Type.GetType(string.Format("WLSBoostrapper.Service.{0}Downloader", downloadType)));
+                new ManageDownloader(downloader).Download();
+            });
+            downloadThread.IsBackground = true;
+            downloadThread.Start();
+        }
+    }
+}
