@@ -96,6 +96,7 @@ namespace WLSBoostrapper.Helper
             {
                 yearListBDB.Add(readerDDB[0].ToString());
             }
+            readerDDB.Close();
 
             List<int> yearListCDB = new List<int>();
             //first, read data from compare db

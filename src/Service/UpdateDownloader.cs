@@ -52,9 +52,12 @@ namespace WLSBoostrapper.Service
 
                 if (versHelper.IsMajor())
                 {
+                    var temp = base.FILENAME;
+                    base.FILENAME = "BeldelixServer";
                     GetRemoteFiles(DOWNLOADEDURL, FILENAME);
                     while (!IsDownloadAndExtract) { }
                     IsDownloadAndExtract = false;
+                    base.FILENAME = temp;
                     versHelper = new VersionHelper(VersionHelper.VersionType.CodeVersion);
                 }
 
