@@ -18,6 +18,13 @@ namespace WLSBoostrapper
         public static DownloadsForm dForm;
         private readonly string downloadType;
 
+        static DownloadsForm()
+        {
+            //the downloaders change the rows from their own threads; under Mono a paint that meets such a change can fail,
+            //and an unhandled paint error would close every window, so it is written out and the window goes on
+            Application.ThreadException += (sender, e) => Console.Error.WriteLine(e.Exception);
+        }
+
         public DownloadsForm(string downloadType)
         {
             dForm = this;

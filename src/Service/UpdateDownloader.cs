@@ -30,6 +30,8 @@ namespace WLSBoostrapper.Service
             {
                 this.DownloadAndExtractEvent += UpdateDownloader_DownloadAndExtractEvent;
                 processLabel.Text = "Güncelleme için hazırlanılıyor. Lütfen bekleyiniz.";
+                //BeldelixServerDownloader makes this downloader before it installs, so the installed version is read now
+                versHelper = new VersionHelper(VersionHelper.VersionType.CodeVersion);
 
                 ServiceHelper websocket = new ServiceHelper("Beldelix WebSocket");
                 websocket.StopService();
