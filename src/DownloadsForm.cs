@@ -20,8 +20,8 @@ namespace WLSBoostrapper
 
         static DownloadsForm()
         {
-            //the downloaders change the rows from their own threads; under Mono a paint that meets such a change can fail,
-            //and an unhandled paint error would close every window, so it is written out and the window goes on
+            //the downloaders change the progress bars from their own threads; under Mono a paint that meets such a change
+            //can fail, and an unhandled paint error would close every window, so it is written out and the window goes on
             Application.ThreadException += (sender, e) => Console.Error.WriteLine(e.Exception);
         }
 
@@ -44,7 +44,7 @@ namespace WLSBoostrapper
             foreach (string name in new[] { "BeldelixServer", "BeldelixLocalService", "MySQL", "Update" })
             {
                 this.Controls.Add(new ProgressBar { Name = "progProcess" + name, Size = new Size(550, 23), Visible = false });
-                this.Controls.Add(new Label { Name = "progLabel" + name, Size = new Size(550, 35), Visible = false });
+                this.Controls.Add(new RowLabel { Name = "progLabel" + name, Size = new Size(550, 35), Visible = false });
             }
             this.Shown += DownloadsForm_Shown;
         }
@@ -66,6 +66,37 @@ namespace WLSBoostrapper
             });
             downloadThread.IsBackground = true;
             downloadThread.Start();
+        }
+
+        /// <summary>
+        /// A row's label. The downloaders change it from their own threads; it takes each change on the window's
+        /// thread, since Mono fails to paint a label whose text or font another thread changes meanwhile.
+        /// </summary>
+        private class RowLabel : Label
+        {
+            public override string Text
+            {
+                get { return base.Text; }
+                set { OnWindowThread(() => base.Text = value); }
+            }
+
+            public override Font Font
+            {
+                get { return base.Font; }
+                set { OnWindowThread(() => base.Font = value); }
+            }
+
+            public override Color ForeColor
+            {
+                get { return base.ForeColor; }
+                set { OnWindowThread(() => base.ForeColor = value); }
+            }
+
+            private void OnWindowThread(Action change)
+            {
+                if (InvokeRequired) Invoke(change);
+                else change();
+            }
         }
     }
 }
