@@ -17,7 +17,7 @@ namespace WLSBoostrapper.Service
         string FILENAME = "BeldelixServer.zip";
         private bool isFinished = false;
 
-        VersionHelper versHelper = new VersionHelper(VersionHelper.VersionType.CodeVersion);
+        VersionHelper versHelper;
         public static MySQLDownloader myDown = new MySQLDownloader();
         /// <summary>
         /// Download code
@@ -30,7 +30,7 @@ namespace WLSBoostrapper.Service
             {
                 this.DownloadAndExtractEvent += UpdateDownloader_DownloadAndExtractEvent;
                 processLabel.Text = "Güncelleme için hazırlanılıyor. Lütfen bekleyiniz.";
-                //BeldelixServerDownloader makes this downloader before it installs, so the installed version is read now
+                //read when the update starts, not when it is made: BeldelixServerDownloader makes it before it installs
                 versHelper = new VersionHelper(VersionHelper.VersionType.CodeVersion);
 
                 ServiceHelper websocket = new ServiceHelper("Beldelix WebSocket");
