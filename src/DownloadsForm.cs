@@ -20,7 +20,7 @@ namespace WLSBoostrapper
 
         static DownloadsForm()
         {
-            //the downloaders change the progress bars from their own threads; under Mono a paint that meets such a change
+            //the downloaders also show and place the rows from their own threads; under Mono a paint that meets such a change
             //can fail, and an unhandled paint error would close every window, so it is written out and the window goes on
             Application.ThreadException += (sender, e) => Console.Error.WriteLine(e.Exception);
         }
@@ -69,6 +69,16 @@ namespace WLSBoostrapper
         }
 
         /// <summary>
+        /// Applies a change to a row's control on the window's thread: Invoke when another thread makes it, directly when
+        /// the control has no handle yet
+        /// </summary>
+        public static void OnWindowThread(Control control, Action change)
+        {
+            if (control.InvokeRequired) control.Invoke(change);
+            else change();
+        }
+
+        /// <summary>
         /// A row's label. The downloaders change it from their own threads; it takes each change on the window's
         /// thread, since Mono fails to paint a label whose text or font another thread changes meanwhile.
         /// </summary>
@@ -77,25 +87,19 @@ namespace WLSBoostrapper
             public override string Text
             {
                 get { return base.Text; }
-                set { OnWindowThread(() => base.Text = value); }
+                set { OnWindowThread(this, () => base.Text = value); }
             }
 
             public override Font Font
             {
                 get { return base.Font; }
-                set { OnWindowThread(() => base.Font = value); }
+                set { OnWindowThread(this, () => base.Font = value); }
             }
 
             public override Color ForeColor
             {
                 get { return base.ForeColor; }
-                set { OnWindowThread(() => base.ForeColor = value); }
-            }
-
-            private void OnWindowThread(Action change)
-            {
-                if (InvokeRequired) Invoke(change);
-                else change();
+                set { OnWindowThread(this, () => base.ForeColor = value); }
             }
         }
     }

@@ -20,7 +20,7 @@ namespace WLSBoostrapper
             bool silent = false;
             if (args.Length!=0)
             {
-                silent = !string.IsNullOrEmpty(args[0]) && Convert.ToBoolean(args[0]);
+                bool.TryParse(args[0], out silent);
             }
             VersionHelper versHelp = new VersionHelper(VersionHelper.VersionType.CodeVersion);
             if (versHelp.VersionChange)

@@ -1,6 +1,7 @@
 #!/usr/bin/env python3
 # Stand-in for the download servers (downloads.example, packages.example), reached through http_proxy:
-# serves files from WWW/{host}/{path}; answers CONNECT by speaking TLS on the connection with CERT and KEY.
+# serves files from WWW/{host}/{path} over https only: it answers CONNECT by speaking TLS on the connection with CERT
+# and KEY, and refuses plain http requests.
 # Usage: server.py PORT WWW CERT KEY
 import http.server, os, shutil, ssl, sys
 from urllib.parse import urlsplit
@@ -14,6 +15,9 @@ class Handler(http.server.BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.0"
 
     def do_GET(self):
+        if "://" in self.path:
+            self.send_error(403, "https only")
+            return
         url = urlsplit(self.path if "://" in self.path else "//" + self.headers["Host"] + self.path)
         path = os.path.join(www, url.hostname, url.path.lstrip("/"))
         if not os.path.isfile(path):

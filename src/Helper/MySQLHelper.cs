@@ -64,10 +64,10 @@ namespace WLSBoostrapper.Helper
             p.StandardInput.WriteLine(string.Format("{0}BeldelixServer/MySQL/bin/mysql.exe --user=root --password=DB_PASSWORD --default-character-set=utf8 winlocal_compare < \"{1}\"", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), (filePath ?? string.Empty).Replace("\"", "")));
             p.StandardInput.Flush();
             p.StandardInput.Close();
-            p.Close();
 
             while (true)
             {
+                bool importEnded = p.HasExited;
                 cmd = new MySqlCommand("SELECT COUNT(*) FROM information_schema.tables WHERE table_schema = 'winlocal_compare';", connectionPure);
                 object tableCount = cmd.ExecuteScalar();
                 this.baseLabel.Text = string.Format("Tablo sayısı hesaplanıyor.. {0}/420", tableCount);
@@ -75,8 +75,15 @@ namespace WLSBoostrapper.Helper
                 {
                     break;
                 }
+                if (importEnded)
+                {
+                    //the import ended short of the tables, so there is nothing complete to compare with
+                    p.Close();
+                    return false;
+                }
                 System.Threading.Thread.Sleep(5000);
             }
+            p.Close();
 
             return DatabaseChangesControl();
 
@@ -110,7 +117,7 @@ namespace WLSBoostrapper.Helper
             this.connectionCompare.Close();
             this.connectionCompare.Open();
             cmdCDB = new MySqlCommand("SET FOREIGN_KEY_CHECKS=0; SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA='winlocal_compare'", this.connectionCompare);
-            progBar.Value = 0;
+            DownloadsForm.OnWindowThread(progBar, () => progBar.Value = 0);
 
             List<string> tableList100100 = new List<string>();
             cmdCDB.CommandText = "SET FOREIGN_KEY_CHECKS=0; SHOW TABLES IN winlocal_compare";
@@ -122,14 +129,14 @@ namespace WLSBoostrapper.Helper
             {
                 tableList.Add(readerCDB[0].ToString());
             }
-            progBar.Maximum = tableList.Count;
+            DownloadsForm.OnWindowThread(progBar, () => progBar.Maximum = tableList.Count);
 
             cmdCDB.Dispose();
             this.connectionCompare.Close();
 
             foreach (var item in tableList)
             {
-                progBar.Value++;
+                DownloadsForm.OnWindowThread(progBar, () => progBar.Value++);
                 foreach (var item2 in yearListCDB)
                 {
                     if (item.Contains(item2.ToString()))
@@ -145,18 +152,19 @@ namespace WLSBoostrapper.Helper
                             }
                         }
                     }
-                    else
+                    else if (!yearListCDB.Exists(year => item.Contains(year.ToString())))
                     {
                         tableName = item.ToString();
                         ApplyDatabaseChanges(CompareTables(tableName, item), comparableMax, tableName);
                         this.baseLabel.Text = string.Format("Karşılaştırılan tablo \"{0}\"...", tableName);
                         System.Threading.Thread.Sleep(1000);
+                        break;
                     }
                 }
 
             }
 
-            return false;
+            return true;
 
         }
 
@@ -231,12 +239,16 @@ namespace WLSBoostrapper.Helper
                     object aa = reader["Create Table"];
                     //use sql create query in order bto create exitent new table
                     MySqlCommand cmd2 = new MySqlCommand(aa.ToString().Replace(updatedTableName, data), this.connection100100);
-                    var result = cmd2.ExecuteNonQuery() == 1 ? true : false;
-                    return result;
+                    cmd2.ExecuteNonQuery();
+                    return true;
                 }
                 catch (Exception ex)
                 {
                     MySQLLOGWriter(ex.Message, data);
+                }
+                finally
+                {
+                    tempConn.Close();
                 }
 
             }
@@ -248,8 +260,8 @@ namespace WLSBoostrapper.Helper
                     this.connection100100.Close();
                     this.connection100100.Open();
                     MySqlCommand cmd2 = new MySqlCommand(string.Format("SET FOREIGN_KEY_CHECKS=0; {0}", data), this.connection100100);
-                    var result = cmd2.ExecuteNonQuery() == 1 ? true : false;
-                    return result;
+                    cmd2.ExecuteNonQuery();
+                    return true;
                 }
                 catch (Exception ex)
                 {
@@ -316,6 +328,7 @@ namespace WLSBoostrapper.Helper
                         tempConn.Close();
                     }
                 }
+                return true;
             }
             catch (Exception ex)
             {

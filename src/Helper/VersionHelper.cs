@@ -32,7 +32,7 @@ namespace WLSBoostrapper.Helper
             if (File.Exists(versionPath)) localVersion = File.ReadAllText(versionPath).Trim();
             try
             {
-                remoteVersion = new WebClient().DownloadString(isCode ? "http://packages.example/downloads/lokalservis/version.txt" : "http://packages.example/downloads/lokalservis/db/version.txt").Trim();
+                remoteVersion = new WebClient().DownloadString(isCode ? "https://packages.example/downloads/lokalservis/version.txt" : "https://packages.example/downloads/lokalservis/db/version.txt").Trim();
             }
             catch (WebException)
             {

@@ -108,8 +108,7 @@ namespace WLSBoostrapper.Service
                 if (!System.IO.File.Exists(FILEPATH))
                 {
                     processLabel.Text = string.Format("{0} indiriliyor...", fileName);
-                    processBar.Value = 0;
-                    processBar.Maximum = 100;
+                    DownloadsForm.OnWindowThread(processBar, () => { processBar.Value = 0; processBar.Maximum = 100; });
                     System.Net.WebClient wc = new System.Net.WebClient();
                     wc.DownloadFileCompleted += new AsyncCompletedEventHandler(Completed);
                     wc.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(ProgressChanged);
@@ -134,7 +133,7 @@ namespace WLSBoostrapper.Service
         /// </summary>
         private void ProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            processBar.Value = e.ProgressPercentage;
+            DownloadsForm.OnWindowThread(processBar, () => processBar.Value = e.ProgressPercentage);
             processLabel.Text = string.Format("{0} indiriliyor. %{1} {2}",FILENAME, e.ProgressPercentage, "tamamlandı..");
 
         }
@@ -143,6 +142,14 @@ namespace WLSBoostrapper.Service
         /// </summary>
         private void Completed(object sender, AsyncCompletedEventArgs e)
         {
+            ((System.Net.WebClient)sender).Dispose();
+            if (e.Error != null)
+            {
+                //a failed download is not installed, and leaves no file that the next run would take for the package
+                processLabel.Text = string.Format("Bir hata oluştu : {0}", e.Error.Message);
+                System.IO.File.Delete(FILEPATH);
+                return;
+            }
             processLabel.Text = string.Format("İndirme tamamlandı.");
             thr = new Thread(ExtractFiles);
             thr.Start();
@@ -170,8 +177,7 @@ namespace WLSBoostrapper.Service
                         var destPath = string.Format("{0}{1}", System.IO.Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), FILENAME);
                         if (!System.IO.Directory.Exists(destPath)) System.IO.Directory.CreateDirectory(destPath);
                         var count = 0;
-                        processBar.Value = 0;
-                        processBar.Maximum = zp.Count;
+                        DownloadsForm.OnWindowThread(processBar, () => { processBar.Value = 0; processBar.Maximum = zp.Count; });
                         foreach (ZipEntry entry in zp)
                         {
 
@@ -183,7 +189,7 @@ namespace WLSBoostrapper.Service
                                 {
                                     entry.Extract(destPath, ExtractExistingFileAction.OverwriteSilently);
                                     count++;
-                                    processBar.Value += 1;
+                                    DownloadsForm.OnWindowThread(processBar, () => processBar.Value += 1);
                                 }
                                 catch(UnauthorizedAccessException ue)
                                 {

@@ -20,8 +20,8 @@ namespace WLSBoostrapper.Service
         #region [METHOD]
         public bool Download()
         {
-            GetRemoteFiles(DOWNLOADEDURL, FILENAME);
             DownloadAndExtractEvent += BeldelixLocalServiceDownloader_DownloadAndExtractEvent;
+            GetRemoteFiles(DOWNLOADEDURL, FILENAME);
 
             return false;
         }

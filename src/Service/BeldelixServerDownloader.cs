@@ -24,8 +24,8 @@ namespace WLSBoostrapper.Service
             CloseAndRemoveService();
 
             var envVars = Environment.GetEnvironmentVariables();
-            GetRemoteFiles(DOWNLOADEDURL, FILENAME);
             DownloadAndExtractEvent += BeldelixLocalServiceDownloader_DownloadAndExtractEvent;
+            GetRemoteFiles(DOWNLOADEDURL, FILENAME);
 
             return false;
         }
@@ -130,12 +130,12 @@ namespace WLSBoostrapper.Service
                 upz.processLabel.Text = "Beldelix Lokal kurulumu tamamlandı.\nTarayıcı üzerinden http://localhost adresini yazarak ulaşabilirsiniz.";
                 upz.processLabel.ForeColor = Color.Blue;
                 upz.processLabel.Font = new Font("Microsoft Sans Serif", 10);
-                upz.processBar.Value = upz.processBar.Maximum;
+                DownloadsForm.OnWindowThread(upz.processBar, () => upz.processBar.Value = upz.processBar.Maximum);
 
                 UpdateDownloader.myDown.processLabel.Text = "Beldelix Lokal kurulumu tamamlandı.\nTarayıcı üzerinden http://localhost adresini yazarak ulaşabilirsiniz.";
                 UpdateDownloader.myDown.processLabel.ForeColor = Color.Blue;
                 UpdateDownloader.myDown.processLabel.Font = new Font("Microsoft Sans Serif", 10);
-                UpdateDownloader.myDown.processBar.Value = UpdateDownloader.myDown.processBar.Maximum;
+                DownloadsForm.OnWindowThread(UpdateDownloader.myDown.processBar, () => UpdateDownloader.myDown.processBar.Value = UpdateDownloader.myDown.processBar.Maximum);
 
                 MessageBox.Show("Beldelix'ye giriş yaptıktan sonra lisans bilgilerinizi doğrulayın ve Beldelix Setup programını tekrar çalıştırarak güncellemeleri kontrol edin.", "Uyarı!", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }

@@ -54,7 +54,7 @@ namespace WLSBoostrapper.Service
                 string sqlZip = string.Format("{0}\\{1}", Application.StartupPath,"200300.zip");
                 if (File.Exists(sqlZip)) File.Delete(sqlZip);
 
-                DOWNLOADEDURL = string.Format("http://packages.example/downloads/lokalservis/db/db_{0}.zip", dbVersionHelper.RmajorVer.ToString() + "." + dbVersionHelper.RminorVer.ToString());
+                DOWNLOADEDURL = string.Format("https://packages.example/downloads/lokalservis/db/db_{0}.zip", dbVersionHelper.RmajorVer.ToString() + "." + dbVersionHelper.RminorVer.ToString());
                 GetRemoteFiles(DOWNLOADEDURL, "200300.zip");
                 while (!IsDownloadAndExtract) { }
                 IsDownloadAndExtract = false;
@@ -62,34 +62,35 @@ namespace WLSBoostrapper.Service
                 processLabel.Text = "Veritabanı içeri alınıyor...";
 
                 MySQLHelper mySqlH = new MySQLHelper(ref processLabel);
+                bool sonuc = false;
                 if (File.Exists(sqlMothersFile))
                 {
-                    bool sonuc = mySqlH.ImportSQLFile(string.Format("{0}MySQL//kbeldelix_200300.sql", Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile))), processBar);
+                    sonuc = mySqlH.ImportSQLFile(string.Format("{0}MySQL//kbeldelix_200300.sql", Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile))), processBar);
                 }
 
                 VersionHelper dbVersionHelperMother = new VersionHelper(VersionHelper.VersionType.DatabaseVersion);
                 int minor = dbVersionHelperMother.MinorDifference();
 
-                for (int i = dbVersionHelperMother.minorVer; i < dbVersionHelperMother.RminorVer; i++)
+                for (int i = dbVersionHelperMother.minorVer; sonuc && i < dbVersionHelperMother.RminorVer; i++)
                 {
                     string fileName = string.Format("{0}.{1}.zip", dbVersionHelperMother.RmajorVer, i + 1);
-                    DOWNLOADEDURL = string.Format("http://packages.example/downloads/lokalservis/db/db_{0}", fileName);
+                    DOWNLOADEDURL = string.Format("https://packages.example/downloads/lokalservis/db/db_{0}", fileName);
                     GetRemoteFiles(DOWNLOADEDURL, fileName);
                     while (!IsDownloadAndExtract) { }
                     IsDownloadAndExtract = false;
                     if (File.Exists(sqlTemp))
                     {
-                        var sonuc = mySqlH.EntryAndProgDBUpdate(sqlTemp);
+                        sonuc = mySqlH.EntryAndProgDBUpdate(sqlTemp);
                     }
                 }
-                dbVersionHelper.SetVersion();
+                //a failed import or update is tried again on the next check
+                if (sonuc) dbVersionHelper.SetVersion();
             }
             
             processLabel.Text = "Veritabanı kontrolleri tamamlandı.\nTarayıcı üzerinden http://localhost adresini yazarak ulaşabilirsiniz.";
             processLabel.ForeColor = Color.Blue;
             processLabel.Font = new Font("Microsoft Sans Serif",10);
-            processBar.Maximum = 100;
-            processBar.Value = 100;
+            DownloadsForm.OnWindowThread(processBar, () => { processBar.Maximum = 100; processBar.Value = 100; });
             try
             {
                 File.Delete(Application.StartupPath + "\\200300.zip");

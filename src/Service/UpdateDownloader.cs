@@ -13,7 +13,7 @@ namespace WLSBoostrapper.Service
     /// </summary>
     class UpdateDownloader : BaseDownloader, IDownloader
     {
-        string DOWNLOADEDURL = "http://packages.example/downloads/lokalservis/BeldelixServer.zip";
+        string DOWNLOADEDURL = "https://packages.example/downloads/lokalservis/BeldelixServer.zip";
         string FILENAME = "BeldelixServer.zip";
         private bool isFinished = false;
 
@@ -70,7 +70,7 @@ namespace WLSBoostrapper.Service
                 for (int i = versHelper.minorVer; i < versHelper.RminorVer; i++)
                 {
                     string fileName = string.Format("{0}.{1}.zip", versHelper.RmajorVer, i + 1);
-                    DOWNLOADEDURL = string.Format("http://packages.example/downloads/lokalservis/update/{0}", fileName);
+                    DOWNLOADEDURL = string.Format("https://packages.example/downloads/lokalservis/update/{0}", fileName);
                     var temp = base.FILENAME;
                     base.FILENAME = "BeldelixServer";
                     GetRemoteFiles(DOWNLOADEDURL, fileName);

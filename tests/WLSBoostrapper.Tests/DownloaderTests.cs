@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using WLSBoostrapper.Interface;
 using WLSBoostrapper.Service;
 using Xunit;
 
@@ -24,11 +23,11 @@ namespace WLSBoostrapper.Tests
         }
 
         /// <summary>
-        /// Runs the downloader on a thread of its own, as DownloadsForm does, and waits for the condition
+        /// Runs the job on a thread of its own, as DownloadsForm runs the downloaders, and waits for the condition
         /// </summary>
-        static void Run(BaseDownloader downloader, Func<bool> condition)
+        static void Run(ThreadStart job, Func<bool> condition)
         {
-            new Thread(() => new ManageDownloader((IDownloader)downloader).Download()).Start();
+            new Thread(job).Start();
             Stopwatch watch = Stopwatch.StartNew();
             while (!condition())
             {
@@ -49,7 +48,7 @@ namespace WLSBoostrapper.Tests
 
             new DownloadsForm("BeldelixLocalService");
             BeldelixLocalServiceDownloader downloader = new BeldelixLocalServiceDownloader();
-            Run(downloader, downloader.IsFinished);
+            Run(new ManageDownloader(downloader).Download, downloader.IsFinished);
 
             Assert.True(File.Exists(Path.Combine(installed, "Beldelix Lokal Servis.exe")));
             Assert.Contains("TargetPath=" + root + "BeldelixLocalService/AnyDesk.exe", File.ReadAllText(shortcut));
@@ -72,7 +71,7 @@ namespace WLSBoostrapper.Tests
 
             UpdateDownloader downloader = new UpdateDownloader();
             UpdateDownloader.myDown.processLabel.Text = string.Empty;
-            Run(downloader, () => UpdateDownloader.myDown.processLabel.Text.StartsWith("Veritabanı kontrolleri tamamlandı"));
+            Run(new ManageDownloader(downloader).Download, () => UpdateDownloader.myDown.processLabel.Text.StartsWith("Veritabanı kontrolleri tamamlandı"));
             Assert.Equal("3.3", File.ReadAllText(Path.Combine(server, "version.txt")));
             return server;
         }
@@ -88,6 +87,37 @@ namespace WLSBoostrapper.Tests
 
             Assert.Equal("<?php echo 'Beldelix 3.3';\n", File.ReadAllText(Path.Combine(server, "htdocs/index.php")));
             Assert.Equal(4, Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\wuauserv").GetValue("Start"));
+        }
+
+        [Fact]
+        public void FailedDownloadIsNotInstalledAndLeavesNoFileBehind()
+        {
+            new DownloadsForm("Update");
+            UpdateDownloader downloader = new UpdateDownloader();
+            bool installed = false;
+            downloader.DownloadAndExtractEvent += () => installed = true;
+
+            Run(() => downloader.GetRemoteFiles("https://packages.example/downloads/lokalservis/update/3.9.zip", "3.9.zip"),
+                () => installed || downloader.processLabel.Text.StartsWith("Bir hata oluştu"));
+
+            Assert.False(installed);
+            Assert.False(File.Exists(Path.Combine(Application.StartupPath, "3.9.zip")));
+        }
+
+        [Fact]
+        public void DatabaseCheckRecordsNoVersionWhenTheImportFails()
+        {
+            //no mysql.exe stands in the server folder, so the import brings no table
+            string server = Path.Combine(root, "BeldelixServer");
+            if (Directory.Exists(server)) Directory.Delete(server, true);
+            Directory.CreateDirectory(server);
+            File.WriteAllText(Path.Combine(server, "dbversion.txt"), "5.1");
+
+            new DownloadsForm("MySQL");
+            MySQLDownloader downloader = new MySQLDownloader();
+            Run(new ManageDownloader(downloader).Download, () => downloader.processLabel.Text.StartsWith("Veritabanı kontrolleri tamamlandı"));
+
+            Assert.Equal("5.1", File.ReadAllText(Path.Combine(server, "dbversion.txt")));
         }
 
         [Fact]

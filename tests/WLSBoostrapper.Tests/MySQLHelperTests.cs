@@ -41,11 +41,13 @@ namespace WLSBoostrapper.Tests
         public void DatabaseChangesControlBringsWinlocal100100ToTheComparedStructure()
         {
             Query("DROP DATABASE IF EXISTS winlocal_compare; CREATE DATABASE winlocal_compare;" +
-                "CREATE TABLE winlocal_compare.tbdonem (dnm_donem int NOT NULL); INSERT INTO winlocal_compare.tbdonem VALUES (2025);" +
+                "CREATE TABLE winlocal_compare.tbdonem (dnm_donem int NOT NULL); INSERT INTO winlocal_compare.tbdonem VALUES (2024), (2025);" +
+                "CREATE TABLE winlocal_compare.tbfistest2024 (id int NOT NULL);" +
                 "CREATE TABLE winlocal_compare.tbfistest2025 (id int NOT NULL, tutar int);" +
                 "CREATE TABLE winlocal_compare.tbtest_kolon (id int NOT NULL, ad varchar(20));" +
                 "CREATE TABLE winlocal_compare.tbtest_esit (id int NOT NULL);" +
-                "DROP TABLE IF EXISTS winlocal_100100.tbfistest2026, winlocal_100100.tbtest_kolon, winlocal_100100.tbtest_esit;" +
+                "DROP TABLE IF EXISTS winlocal_100100.tbfistest2024, winlocal_100100.tbfistest2026, winlocal_100100.tbtest_kolon, winlocal_100100.tbtest_esit;" +
+                "CREATE TABLE winlocal_100100.tbfistest2024 (id int NOT NULL, tutar int); INSERT INTO winlocal_100100.tbfistest2024 VALUES (1, 5);" +
                 "CREATE TABLE winlocal_100100.tbtest_kolon (id int NOT NULL); CREATE TABLE winlocal_100100.tbtest_esit (id int NOT NULL);");
             MySQLHelper helper = NewHelper();
             typeof(MySQLHelper).GetField("progBar", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ProgressBar());
@@ -54,6 +56,8 @@ namespace WLSBoostrapper.Tests
 
             //a year newer than the compared one gets its table from the compared year's table
             Assert.Equal("id,tutar", Columns("tbfistest2026"));
+            //an older year's table is compared with the newest year's only, and keeps its data
+            Assert.Equal(new List<string> { "5" }, Query("SELECT tutar FROM winlocal_100100.tbfistest2024"));
             Assert.Equal("id,ad", Columns("tbtest_kolon"));
             Assert.Equal("id", Columns("tbtest_esit"));
             Assert.False(helper.ApplyDatabaseChanges(helper.CompareTables("tbtest_esit", "tbtest_esit"), 2025, "tbtest_esit"));
