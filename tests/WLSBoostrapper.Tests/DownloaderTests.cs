@@ -92,6 +92,8 @@ namespace WLSBoostrapper.Tests
         [Fact]
         public void FailedDownloadIsNotInstalledAndLeavesNoFileBehind()
         {
+            string zip = Path.Combine(Application.StartupPath, "3.9.zip");
+            File.Delete(zip);
             new DownloadsForm("Update");
             UpdateDownloader downloader = new UpdateDownloader();
             bool installed = false;
@@ -101,7 +103,7 @@ namespace WLSBoostrapper.Tests
                 () => installed || downloader.processLabel.Text.StartsWith("Bir hata oluştu"));
 
             Assert.False(installed);
-            Assert.False(File.Exists(Path.Combine(Application.StartupPath, "3.9.zip")));
+            Assert.False(File.Exists(zip));
         }
 
         [Fact]
