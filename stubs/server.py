@@ -18,7 +18,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
         if "://" in self.path:
             self.send_error(403, "https only")
             return
-        url = urlsplit(self.path if "://" in self.path else "//" + self.headers["Host"] + self.path)
+        url = urlsplit("//" + self.headers["Host"] + self.path)
         path = os.path.join(www, url.hostname, url.path.lstrip("/"))
         if not os.path.isfile(path):
             self.send_error(404)
