@@ -24,7 +24,7 @@ namespace WLSBoostrapper.Service
             CloseAndRemoveService();
 
             var envVars = Environment.GetEnvironmentVariables();
-            DownloadAndExtractEvent += BeldelixLocalServiceDownloader_DownloadAndExtractEvent;
+            DownloadAndExtractEvent += BeldelixServerDownloader_DownloadAndExtractEvent;
             GetRemoteFiles(DOWNLOADEDURL, FILENAME);
 
             return false;
@@ -38,7 +38,7 @@ namespace WLSBoostrapper.Service
         #endregion
 
         #region [EVENTS]
-        private void BeldelixLocalServiceDownloader_DownloadAndExtractEvent()
+        private void BeldelixServerDownloader_DownloadAndExtractEvent()
         {
 
             var httpPath = string.Format("{0}{1}\\{2}", Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile)), "BeldelixServer", "Apache24\\bin\\httpd.exe");
@@ -118,19 +118,19 @@ namespace WLSBoostrapper.Service
             VersionHelper currentCodeVerson = new VersionHelper(VersionHelper.VersionType.CodeVersion);
             if (currentCodeVerson.VersionChange)
             {
-                upz.processLabel.Text = "Güncelleme bulundu. Yüklemeye başlamak için Beldelix Lokal kurulumunun bitmesi bekleniyor...";
-                upz.Download();
+                updateDownloader.processLabel.Text = "Güncelleme bulundu. Yüklemeye başlamak için Beldelix Lokal kurulumunun bitmesi bekleniyor...";
+                updateDownloader.Download();
                 this.isFinished = false;
-                while (!upz.IsFinished());
+                while (!updateDownloader.IsFinished());
 
             }
             else
             {
 
-                upz.processLabel.Text = "Beldelix Lokal kurulumu tamamlandı.\nTarayıcı üzerinden http://localhost adresini yazarak ulaşabilirsiniz.";
-                upz.processLabel.ForeColor = Color.Blue;
-                upz.processLabel.Font = new Font("Microsoft Sans Serif", 10);
-                DownloadsForm.OnWindowThread(upz.processBar, () => upz.processBar.Value = upz.processBar.Maximum);
+                updateDownloader.processLabel.Text = "Beldelix Lokal kurulumu tamamlandı.\nTarayıcı üzerinden http://localhost adresini yazarak ulaşabilirsiniz.";
+                updateDownloader.processLabel.ForeColor = Color.Blue;
+                updateDownloader.processLabel.Font = new Font("Microsoft Sans Serif", 10);
+                DownloadsForm.OnWindowThread(updateDownloader.processBar, () => updateDownloader.processBar.Value = updateDownloader.processBar.Maximum);
 
                 UpdateDownloader.myDown.processLabel.Text = "Beldelix Lokal kurulumu tamamlandı.\nTarayıcı üzerinden http://localhost adresini yazarak ulaşabilirsiniz.";
                 UpdateDownloader.myDown.processLabel.ForeColor = Color.Blue;
@@ -180,6 +180,6 @@ namespace WLSBoostrapper.Service
         #endregion
 
         private bool isFinished = false;
-        private static UpdateDownloader upz = new UpdateDownloader();
+        private static UpdateDownloader updateDownloader = new UpdateDownloader();
     }
 }
