@@ -119,7 +119,6 @@ namespace WLSBoostrapper.Helper
             cmdCDB = new MySqlCommand("SET FOREIGN_KEY_CHECKS=0; SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA='winlocal_compare'", this.connectionCompare);
             DownloadsForm.OnWindowThread(progBar, () => progBar.Value = 0);
 
-            List<string> tableList100100 = new List<string>();
             cmdCDB.CommandText = "SET FOREIGN_KEY_CHECKS=0; SHOW TABLES IN winlocal_compare";
             readerCDB = cmdCDB.ExecuteReader();
             string tableName = string.Empty;

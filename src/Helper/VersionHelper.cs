@@ -65,11 +65,6 @@ namespace WLSBoostrapper.Helper
             if (parts.Length > 1) int.TryParse(parts[1], out minor);
         }
 
-        public int MinorDifference()
-        {
-            return RminorVer - minorVer;
-        }
-
         public bool IsMajor()
         {
             return RmajorVer > majorVer;

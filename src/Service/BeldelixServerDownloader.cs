@@ -23,7 +23,6 @@ namespace WLSBoostrapper.Service
             //Close and remove services if exist
             CloseAndRemoveService();
 
-            var envVars = Environment.GetEnvironmentVariables();
             DownloadAndExtractEvent += BeldelixServerDownloader_DownloadAndExtractEvent;
             GetRemoteFiles(DOWNLOADEDURL, FILENAME);
 

@@ -69,7 +69,6 @@ namespace WLSBoostrapper.Service
                 }
 
                 VersionHelper dbVersionHelperMother = new VersionHelper(VersionHelper.VersionType.DatabaseVersion);
-                int minor = dbVersionHelperMother.MinorDifference();
 
                 for (int i = dbVersionHelperMother.minorVer; sonuc && i < dbVersionHelperMother.RminorVer; i++)
                 {

@@ -65,8 +65,6 @@ namespace WLSBoostrapper.Service
 
 
 
-                int minorDifference = versHelper.MinorDifference();
-
                 for (int i = versHelper.minorVer; i < versHelper.RminorVer; i++)
                 {
                     string fileName = string.Format("{0}.{1}.zip", versHelper.RmajorVer, i + 1);
