@@ -133,28 +133,28 @@ namespace WLSBoostrapper.Helper
             cmdCDB.Dispose();
             this.connectionCompare.Close();
 
-            foreach (var item in tableList)
+            foreach (var compareTable in tableList)
             {
                 DownloadsForm.OnWindowThread(progBar, () => progBar.Value++);
-                foreach (var item2 in yearListCDB)
+                foreach (var compareYear in yearListCDB)
                 {
-                    if (item.Contains(item2.ToString()))
+                    if (compareTable.Contains(compareYear.ToString()))
                     {
-                        if (item2 == comparableMax)
+                        if (compareYear == comparableMax)
                         {
-                            foreach (var item3 in yearListBDB)
+                            foreach (var year in yearListBDB)
                             {
-                                tableName = item.ToString().Replace(item2.ToString(), "") + item3;
-                                ApplyDatabaseChanges(CompareTables(tableName, item), comparableMax, tableName);
+                                tableName = compareTable.Replace(compareYear.ToString(), "") + year;
+                                ApplyDatabaseChanges(CompareTables(tableName, compareTable), comparableMax, tableName);
                                 this.baseLabel.Text = string.Format("Karşılaştırılan tablo \"{0}\"...", tableName);
                                 System.Threading.Thread.Sleep(1000);
                             }
                         }
                     }
-                    else if (!yearListCDB.Exists(year => item.Contains(year.ToString())))
+                    else if (!yearListCDB.Exists(year => compareTable.Contains(year.ToString())))
                     {
-                        tableName = item.ToString();
-                        ApplyDatabaseChanges(CompareTables(tableName, item), comparableMax, tableName);
+                        tableName = compareTable;
+                        ApplyDatabaseChanges(CompareTables(tableName, compareTable), comparableMax, tableName);
                         this.baseLabel.Text = string.Format("Karşılaştırılan tablo \"{0}\"...", tableName);
                         System.Threading.Thread.Sleep(1000);
                         break;
@@ -235,9 +235,8 @@ namespace WLSBoostrapper.Helper
                     MySqlDataReader reader = cmd.ExecuteReader();
                     reader.Read();
 
-                    object aa = reader["Create Table"];
                     //use sql create query in order bto create exitent new table
-                    MySqlCommand cmd2 = new MySqlCommand(aa.ToString().Replace(updatedTableName, data), this.connection100100);
+                    MySqlCommand cmd2 = new MySqlCommand(reader["Create Table"].ToString().Replace(updatedTableName, data), this.connection100100);
                     cmd2.ExecuteNonQuery();
                     return true;
                 }
