@@ -65,7 +65,7 @@ namespace WLSBoostrapper.Service
                 bool sonuc = false;
                 if (File.Exists(sqlMothersFile))
                 {
-                    sonuc = mySqlH.ImportSQLFile(string.Format("{0}MySQL//kbeldelix_200300.sql", Path.GetPathRoot(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile))), processBar);
+                    sonuc = mySqlH.ImportSQLFile(sqlMothersFile, processBar);
                 }
 
                 VersionHelper dbVersionHelperMother = new VersionHelper(VersionHelper.VersionType.DatabaseVersion);
