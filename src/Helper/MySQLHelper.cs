@@ -142,9 +142,9 @@ namespace WLSBoostrapper.Helper
                     {
                         if (compareYear == comparableMax)
                         {
-                            foreach (var year in yearListBDB)
+                            foreach (var year100100 in yearListBDB)
                             {
-                                tableName = compareTable.Replace(compareYear.ToString(), "") + year;
+                                tableName = compareTable.Replace(compareYear.ToString(), "") + year100100;
                                 ApplyDatabaseChanges(CompareTables(tableName, compareTable), comparableMax, tableName);
                                 this.baseLabel.Text = string.Format("Karşılaştırılan tablo \"{0}\"...", tableName);
                                 System.Threading.Thread.Sleep(1000);
